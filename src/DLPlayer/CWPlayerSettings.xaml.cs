@@ -43,9 +43,10 @@ namespace DLPlayer
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            // The dialog stays open when saving fails, because ApplySettings returns false after
-            // showing an error message.
-            DialogResult = CWSettings.ApplySettings(ref appSettings, ref can_change_wmv_to_wswmv, CBPlayerFullScreen, CBRenameWmv);
+            // The dialog stays open when saving fails: setting DialogResult, even to false, closes
+            // it, and ApplySettings returns false after showing an error message.
+            if (CWSettings.ApplySettings(ref appSettings, ref can_change_wmv_to_wswmv, CBPlayerFullScreen, CBRenameWmv))
+                DialogResult = true;
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

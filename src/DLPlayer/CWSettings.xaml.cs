@@ -183,7 +183,8 @@ namespace DLPlayer
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = ApplySettings(ref appSettings, ref can_change_wmv_to_wswmv, CBPlayerFullScreen, CBRenameWmv);
+            if (ApplySettings(ref appSettings, ref can_change_wmv_to_wswmv, CBPlayerFullScreen, CBRenameWmv))
+                DialogResult = true;
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -23,7 +23,7 @@ namespace DLPlayer.Tests
         static StringWriter output;
         static readonly string dir = Path.Combine(Path.GetTempPath(), "DLPlayer.Tests");
 
-        /// <summary>A first start clears what earlier runs kept; a later one is the next run.</summary>
+        /// <summary>A first start clears what earlier runs kept in isolated storage; a later one is the next run.</summary>
         public static DLPlayer_zenvito.App Start(bool out_of_browser = true, string file = null, string source = Source, bool first = true)
         {
             if (first)
@@ -32,11 +32,6 @@ namespace DLPlayer.Tests
                 {
                     isf.Remove();
                 }
-                if (Directory.Exists(dir))
-                {
-                    Directory.Delete(dir, true);
-                }
-                Directory.CreateDirectory(dir);
             }
             output = new StringWriter();
             Console.SetOut(output);
@@ -90,6 +85,7 @@ namespace DLPlayer.Tests
 
         public static string Write(string name, byte[] bytes)
         {
+            Directory.CreateDirectory(dir);
             string path = Path.Combine(dir, name);
             File.WriteAllBytes(path, bytes);
             return path;
