@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Microsoft.SilverlightMediaFramework.Core;
 
 class Program
 {
@@ -12,7 +13,6 @@ class Program
     {
         var init_params = new Dictionary<string, string>();
         var source = "http://localhost/ClientBin/DLPlayer_zenvito.xap";
-        bool out_of_browser = !args.Contains("--browser");
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--file") init_params["file"] = args[i + 1];
@@ -21,31 +21,34 @@ class Program
 
         var app = new DLPlayer_zenvito.App();
         app.Host.Source = new Uri(source);
-        app.IsRunningOutOfBrowser = out_of_browser;
+        app.IsRunningOutOfBrowser = !args.Contains("--browser");
         app.RaiseStartup(init_params);
         app.RootVisual.Dispatcher.Run(TimeSpan.FromMilliseconds(200), () => false);
         Print(app.RootVisual, "");
         app.RaiseExit();
     }
 
-    static void Print(object element, string indent)
+    /// <summary>The visible elements, with their text, a list's rows and the player's item.</summary>
+    static void Print(UIElement element, string indent)
     {
-        string name = (element as FrameworkElement)?.Name;
-        string text = element is TextBlock tb ? " \"" + tb.Text + "\""
-            : element is ContentControl cc && cc.Content is string s ? " \"" + s + "\"" + (cc.IsEnabled ? "" : " (disabled)") : "";
-        Console.WriteLine(indent + element.GetType().Name + (name != null ? " " + name : "") + text);
+        if (element.Visibility == Visibility.Collapsed)
+        {
+            return;
+        }
+        string line = indent + element.GetType().Name + " " + (element as FrameworkElement)?.Name;
+        if (element is TextBlock text) line += " \"" + text.Text + "\"";
+        if (element is Button button) line += " \"" + button.Content + "\"" + (button.IsEnabled ? "" : " (disabled)");
+        if (element is SMFPlayer player) line += " playing \"" + player.CurrentPlaylistItem?.Title + "\" from " + player.PlaybackPosition;
+        Console.WriteLine(line.TrimEnd());
         if (element is DataGrid grid)
         {
-            foreach (var item in grid.ItemsSource ?? new object[0])
+            foreach (var row in grid.ItemsSource.Cast<DLPlayer.PlaylistItemElement>())
             {
-                var title = item.GetType().GetProperty("Title")?.GetValue(item);
-                Console.WriteLine(indent + "  row: " + title + (ReferenceEquals(item, grid.SelectedItem) ? " (selected)" : ""));
+                Console.WriteLine(indent + "  row \"" + row.Title + "\"" + (row == grid.SelectedItem ? " (selected)" : ""));
             }
         }
-        foreach (var child in element is Panel panel ? panel.Children.Cast<object>()
-            : element is ContentControl c && c.Content is UIElement content ? new object[] { content } : new object[0])
-        {
-            Print(child, indent + "  ");
-        }
+        var children = element is Panel panel ? panel.Children.ToList() : new List<UIElement>();
+        if (element is UserControl control) children.Add((UIElement)control.Content);
+        children.ForEach(child => Print(child, indent + "  "));
     }
 }

@@ -211,8 +211,10 @@ namespace System.Windows
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
+#pragma warning disable CS0067 // The plain layout has no layout pass to raise these.
         public event SizeChangedEventHandler SizeChanged;
         public event EventHandler LayoutUpdated;
+#pragma warning restore CS0067
 
         internal void RaiseLoaded(bool loaded)
         {
