@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using Garteria;
@@ -28,6 +29,18 @@ namespace DLPlayer.Tests
             TestHost.Start(file: "/no/such/movie.mp4");
             Assert.IsType<FileListPage>(TestHost.Page);
             Assert.Contains("Not supported file.", TestHost.Messages);
+
+            var culture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("ja-JP");
+            try
+            {
+                TestHost.Start(file: "/no/such/movie.mp4");
+                Assert.Contains("再生できないファイルです", TestHost.Messages);
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = culture;
+            }
         }
 
         [Fact]
