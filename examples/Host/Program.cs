@@ -21,6 +21,7 @@ class Program
 
         var app = new DLPlayer_zenvito.App();
         app.Host.Source = new Uri(source);
+        app.MainWindow.Title = "DLPlayer";
         app.IsRunningOutOfBrowser = !args.Contains("--browser");
         app.RaiseStartup(init_params);
         app.RootVisual.Dispatcher.Run(TimeSpan.FromMilliseconds(200), () => false);

@@ -14,7 +14,7 @@ using System.Windows.Threading;
 
 namespace System.Windows
 {
-    public enum InstallState { NotInstalled, Installing, Installed, InstallFailed }
+    public enum InstallState { NotInstalled, Installed }
 
     public class StartupEventArgs : EventArgs
     {
@@ -160,7 +160,7 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK, Cancel }
 
     public static class MessageBox
     {

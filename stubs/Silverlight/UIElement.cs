@@ -13,9 +13,9 @@ namespace System.Windows
 {
     public enum Visibility { Visible, Collapsed }
 
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
+    public enum HorizontalAlignment { Left, Right, Stretch }
 
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+    public enum VerticalAlignment { Top, Bottom, Stretch }
 
     public enum TextWrapping { NoWrap, Wrap }
 
@@ -303,10 +303,10 @@ namespace System.Windows.Media
 
 namespace System.Windows.Input
 {
-    public enum Key { None, Enter, Escape, Space }
+    public enum Key { None, Escape }
 
     [Flags]
-    public enum ModifierKeys { None = 0, Alt = 1, Control = 2, Shift = 4 }
+    public enum ModifierKeys { None = 0, Shift = 4 }
 
     public static class Keyboard
     {

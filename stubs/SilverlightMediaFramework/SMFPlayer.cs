@@ -12,7 +12,7 @@ using Microsoft.SilverlightMediaFramework.Core.Media;
 
 namespace Microsoft.SilverlightMediaFramework.Core.Media
 {
-    public enum DeliveryMethods { NotSpecified, ProgressiveDownload, Streaming, AdaptiveStreaming }
+    public enum DeliveryMethods { ProgressiveDownload, AdaptiveStreaming }
 
     public class PlaylistItem
     {
