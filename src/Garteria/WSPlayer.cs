@@ -81,9 +81,9 @@ namespace Garteria
 		/// </summary>
 		private void RestoreVolume()
 		{
-			var settings = AppSettings.GetSettings();
 			try
 			{
+				var settings = AppSettings.GetSettings();
 				VolumeLevel = double.Parse(settings[AppSettings.keyVolumeLevel] as string, CultureInfo.InvariantCulture);
 				IsMuted = bool.Parse(settings[AppSettings.keyMuted] as string);
 			}

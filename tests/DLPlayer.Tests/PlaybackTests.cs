@@ -21,17 +21,6 @@ namespace DLPlayer.Tests
             get { return (WSPlaylistItem)Player.CurrentPlaylistItem; }
         }
 
-        static DataGrid Grid
-        {
-            get { return TestHost.Find<DataGrid>("dgElement"); }
-        }
-
-        static void Add(params string[] paths)
-        {
-            OpenFileDialog.Chosen = paths.Select(p => new FileInfo(p)).ToArray();
-            TestHost.Click("btnAdd");
-        }
-
         static void Return()
         {
             TestHost.Find<Button>("btnReturn").RaiseClick();
@@ -42,8 +31,8 @@ namespace DLPlayer.Tests
         {
             var app = TestHost.Start();
             string a = TestHost.Mp4("a.mp4");
-            Add(a, TestHost.Mp4("b.mp4"));
-            Grid.SelectedIndex = 0;
+            TestHost.Add(a, TestHost.Mp4("b.mp4"));
+            TestHost.Grid.SelectedIndex = 0;
             TestHost.Click("btnPlay");
 
             Assert.IsType<PlayerPage>(TestHost.Page);
@@ -71,7 +60,7 @@ namespace DLPlayer.Tests
         {
             TestHost.Start();
             string missing = TestHost.Mp4("missing.mp4");
-            Add(missing, TestHost.Mp4("changed.mp4"));
+            TestHost.Add(missing, TestHost.Mp4("changed.mp4"));
             File.Delete(missing);
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(missing), "changed.mp4"), "no longer a video");
             TestHost.Click("btnPlayAll");
@@ -83,7 +72,7 @@ namespace DLPlayer.Tests
         public void Resume_starts_one_row_at_its_position_and_resume_all_at_the_playlist_point()
         {
             TestHost.Start();
-            Add(TestHost.Mp4("a.mp4"), TestHost.Mp4("b.mp4"));
+            TestHost.Add(TestHost.Mp4("a.mp4"), TestHost.Mp4("b.mp4"));
             TestHost.Click("btnPlay");
             Player.SeekToPosition(TimeSpan.FromSeconds(30));
             Return();
@@ -103,7 +92,7 @@ namespace DLPlayer.Tests
             Player.SeekToPosition(TimeSpan.FromSeconds(12));
             Return();
             Assert.True(TestHost.Find<Button>("btnPlayAllResume").IsEnabled);
-            Grid.SelectedIndex = 0;
+            TestHost.Grid.SelectedIndex = 0;
             TestHost.Click("btnPlayAllResume");
             Assert.Equal(2, Player.Playlist.Count);
             Assert.Equal(1, Current.index);
@@ -114,7 +103,7 @@ namespace DLPlayer.Tests
         public void Player_uses_the_licence_address_and_keeps_volume_and_mute()
         {
             TestHost.Start();
-            Add(TestHost.Write("drm.wmv", TestHost.AsfHeader(TestHost.ExtendedContentEncryption(TestHost.DistributorUrl))));
+            TestHost.Add(TestHost.Write("drm.wmv", TestHost.AsfHeader(TestHost.ExtendedContentEncryption(TestHost.DistributorUrl))));
             TestHost.Click("btnPlay");
             Assert.Equal(TestHost.OverrideUrl, Current.la_url);
             Assert.Equal(new Uri(TestHost.OverrideUrl), Player.LicenseAcquirer.LicenseServerUriOverride);

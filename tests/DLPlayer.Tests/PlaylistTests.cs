@@ -10,14 +10,9 @@ namespace DLPlayer.Tests
 {
     public class PlaylistTests
     {
-        static DataGrid Grid
-        {
-            get { return TestHost.Find<DataGrid>("dgElement"); }
-        }
-
         static string[] Titles
         {
-            get { return Grid.ItemsSource.Cast<PlaylistItemElement>().Select(e => e.Title).ToArray(); }
+            get { return TestHost.Grid.ItemsSource.Cast<PlaylistItemElement>().Select(e => e.Title).ToArray(); }
         }
 
         static XElement SavedPlaylist()
@@ -29,19 +24,13 @@ namespace DLPlayer.Tests
             }
         }
 
-        static void Add(params string[] paths)
-        {
-            OpenFileDialog.Chosen = paths.Select(p => new FileInfo(p)).ToArray();
-            TestHost.Click("btnAdd");
-        }
-
         [Fact]
         public void Add_lists_the_chosen_files_and_selects_the_last()
         {
             TestHost.Start();
-            Add(TestHost.Mp4("a.mp4"), TestHost.Mp4("b.mp4"));
+            TestHost.Add(TestHost.Mp4("a.mp4"), TestHost.Mp4("b.mp4"));
             Assert.Equal(new[] { "a.mp4", "b.mp4" }, Titles);
-            Assert.Equal(1, Grid.SelectedIndex);
+            Assert.Equal(1, TestHost.Grid.SelectedIndex);
             Assert.Equal("", TestHost.Messages);
         }
 
@@ -50,18 +39,18 @@ namespace DLPlayer.Tests
         {
             TestHost.Start();
             string a = TestHost.Mp4("a.mp4");
-            Add(a);
-            Add(a, TestHost.Text("notes.txt"));
+            TestHost.Add(a);
+            TestHost.Add(a, TestHost.Text("notes.txt"));
             Assert.Contains("Already in list or not supported file.", TestHost.Messages);
-            Add(a);
+            TestHost.Add(a);
             Assert.Contains("Already in list\n", TestHost.Messages.Replace("\r", ""));
-            Add(TestHost.Text("notes.txt"));
+            TestHost.Add(TestHost.Text("notes.txt"));
             Assert.Contains("Not supported file.", TestHost.Messages);
 
-            Assert.True(Grid.RaiseDrop(new DataObject(DataFormats.FileDrop, new[] { new FileInfo(TestHost.Mp4("c.mp4")) })));
-            Assert.False(Grid.RaiseDrop(new DataObject("Text", "c.mp4")));
+            Assert.True(TestHost.Grid.RaiseDrop(new DataObject(DataFormats.FileDrop, new[] { new FileInfo(TestHost.Mp4("c.mp4")) })));
+            Assert.False(TestHost.Grid.RaiseDrop(new DataObject("Text", "c.mp4")));
             Assert.Equal(new[] { "a.mp4", "c.mp4" }, Titles);
-            Assert.Equal(1, Grid.SelectedIndex);
+            Assert.Equal(1, TestHost.Grid.SelectedIndex);
         }
 
         [Fact]
@@ -69,29 +58,29 @@ namespace DLPlayer.Tests
         {
             TestHost.Start();
             Assert.False(TestHost.Find<Button>("btnPlay").IsEnabled);
-            Add(TestHost.Mp4("a.mp4"), TestHost.Mp4("b.mp4"), TestHost.Mp4("c.mp4"));
+            TestHost.Add(TestHost.Mp4("a.mp4"), TestHost.Mp4("b.mp4"), TestHost.Mp4("c.mp4"));
             Assert.True(TestHost.Find<Button>("btnPlayAll").IsEnabled);
             Assert.False(TestHost.Find<Button>("btnPlayResume").IsEnabled);
             Assert.False(TestHost.Find<Button>("btnDown").IsEnabled);
 
             TestHost.Click("btnUp");
             Assert.Equal(new[] { "a.mp4", "c.mp4", "b.mp4" }, Titles);
-            Assert.Equal(1, Grid.SelectedIndex);
+            Assert.Equal(1, TestHost.Grid.SelectedIndex);
             TestHost.Click("btnUp");
-            Assert.Equal(0, Grid.SelectedIndex);
+            Assert.Equal(0, TestHost.Grid.SelectedIndex);
             Assert.False(TestHost.Find<Button>("btnUp").IsEnabled);
             TestHost.Click("btnDown");
             Assert.Equal(new[] { "a.mp4", "c.mp4", "b.mp4" }, Titles);
-            Assert.Equal(1, Grid.SelectedIndex);
+            Assert.Equal(1, TestHost.Grid.SelectedIndex);
 
             TestHost.Click("btnDelete");
             Assert.Equal(new[] { "a.mp4", "b.mp4" }, Titles);
-            Assert.Equal(-1, Grid.SelectedIndex);
+            Assert.Equal(-1, TestHost.Grid.SelectedIndex);
             Assert.False(TestHost.Find<Button>("btnDelete").IsEnabled);
 
-            Grid.SelectedIndex = 1;
-            ((PlaylistItemElement)Grid.SelectedItem).Title = "Second";
-            Grid.RaiseCellEditEnded(DataGridEditAction.Commit);
+            TestHost.Grid.SelectedIndex = 1;
+            ((PlaylistItemElement)TestHost.Grid.SelectedItem).Title = "Second";
+            TestHost.Grid.RaiseCellEditEnded(DataGridEditAction.Commit);
             Application.Current.RaiseExit();
             Assert.Equal(new[] { "a.mp4", "Second" }, SavedPlaylist().Elements("PlaylistItem").Select(e => (string)e.Attribute("Title")));
         }
@@ -101,13 +90,13 @@ namespace DLPlayer.Tests
         {
             var app = TestHost.Start();
             string a = TestHost.Mp4("a.mp4");
-            Add(a, TestHost.Mp4("b.mp4"));
+            TestHost.Add(a, TestHost.Mp4("b.mp4"));
             TestHost.Click("btnPlayAll");
             var player = TestHost.Find<Garteria.WSPlayer>("Player");
             player.PlayToEnd();
             player.SeekToPosition(System.TimeSpan.FromSeconds(10));
             TestHost.Find<Button>("btnReturn").RaiseClick();
-            Grid.SelectedIndex = 0;
+            TestHost.Grid.SelectedIndex = 0;
             app.RaiseExit();
 
             var saved = SavedPlaylist();
@@ -120,7 +109,7 @@ namespace DLPlayer.Tests
 
             TestHost.Start(first: false);
             Assert.Equal(new[] { "a.mp4", "b.mp4" }, Titles);
-            Assert.Equal(0, Grid.SelectedIndex);
+            Assert.Equal(0, TestHost.Grid.SelectedIndex);
             Assert.True(TestHost.Find<Button>("btnPlayAllResume").IsEnabled);
         }
 
@@ -135,7 +124,7 @@ namespace DLPlayer.Tests
             }
             TestHost.Start(first: false);
             Assert.Equal(new[] { "a" }, Titles);
-            Assert.Equal(-1, Grid.SelectedIndex);
+            Assert.Equal(-1, TestHost.Grid.SelectedIndex);
 
             using (var isf = IsolatedStorageFile.GetUserStoreForApplication())
             using (var writer = new StreamWriter(isf.OpenFile("Playlist.xml", FileMode.Create)))

@@ -63,6 +63,18 @@ namespace DLPlayer.Tests
             Find<Button>(name).RaiseClick();
         }
 
+        public static DataGrid Grid
+        {
+            get { return Find<DataGrid>("dgElement"); }
+        }
+
+        /// <summary>The user chooses the files in Add's dialog.</summary>
+        public static void Add(params string[] paths)
+        {
+            OpenFileDialog.Chosen = paths.Select(p => new FileInfo(p)).ToArray();
+            Click("btnAdd");
+        }
+
         public static T OpenWindow<T>()
         {
             return VisualTreeHelper.GetOpenPopups().Select(p => p.Child).OfType<T>().SingleOrDefault();
