@@ -255,7 +255,11 @@ namespace System.Windows.Controls
         public int SelectedIndex
         {
             get { return Items.IndexOf(selected_item); }
-            set { SelectedItem = (0 <= value && value < Items.Count) ? Items[value] : null; }
+            set
+            {
+                var items = Items;
+                SelectedItem = (0 <= value && value < items.Count) ? items[value] : null;
+            }
         }
 
         public event SelectionChangedEventHandler SelectionChanged;
