@@ -194,9 +194,15 @@ namespace DLPlayer
                 int hdr_count = BitConverter.ToInt32(hdr_etc, 0);
 
                 // Child objects are parsed through a second reader over the same stream, bounded
-                // by the rest of the header body.
+                // by the rest of the header body. header_parser reads each body through other
+                // readers, so the body is taken off this reader's range here.
                 AsfFile hdr_file = new AsfFile(_fs, size - hdr_etc_size, check_header: false);
-                hdr_file.Parse(header_parser, hdr_count);
+                hdr_file.Parse((child_guid, child_size) =>
+                {
+                    hdr_file._offset += child_size;
+                    hdr_file._limit -= child_size;
+                    return header_parser(child_guid, child_size);
+                }, hdr_count);
 
                 // Returning false stops the outer parse once the header has been handled, so
                 // objects after the header are never read.

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace DLPlayer
@@ -33,14 +34,16 @@ namespace DLPlayer
             return false;
         }
         /// <summary>
-        /// Accepts an address only if it contains both fragments, in any position. null is
-        /// rejected.
+        /// Accepts only an absolute address on a ".mediahost.example" host whose path starts with
+        /// "/wsprapi/" and contains "/un/zenvito/". null is rejected.
         /// </summary>
         protected bool IsValidLaUrl_zenvito(string la_url)
         {
-            if (la_url != null
-                && la_url.IndexOf(".mediahost.example/wsprapi/") >= 0
-                && la_url.IndexOf("/un/zenvito/")                  >= 0)
+            Uri uri;
+            if (Uri.TryCreate(la_url, UriKind.Absolute, out uri)
+                && uri.Host.EndsWith(".mediahost.example")
+                && uri.AbsolutePath.StartsWith("/wsprapi/")
+                && uri.AbsolutePath.IndexOf("/un/zenvito/") >= 0)
             {
                 return true;
             }

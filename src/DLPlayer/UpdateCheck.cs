@@ -231,7 +231,12 @@ namespace DLPlayer
             conn.Method = "GET";
 
             // If no response arrives within 10 seconds, the timer aborts the request. The abort
-            // then reaches ReadCallback as a WebException and ends as Unknown.
+            // then reaches ReadCallback as a WebException and ends as Unknown. An earlier check's
+            // timer is stopped so that it cannot abort this request.
+            if (tmr != null)
+            {
+                tmr.Stop();
+            }
             tmr = new DispatcherTimer { Interval = TimeSpan.FromSeconds(10) };
             tmr.Tick += new EventHandler(tmr_Tick);
 
@@ -243,9 +248,9 @@ namespace DLPlayer
 
         private void tmr_Tick(object sender, EventArgs e)
         {
+            tmr.Stop();
             if (!_stopTimer)
             {
-                tmr.Stop();
                 conn.Abort();
             }
         }
@@ -261,7 +266,8 @@ namespace DLPlayer
                 HttpWebResponse resp   = req.EndGetResponse(asynchronousResult) as HttpWebResponse;
                 Stream          stream = resp.GetResponseStream();
 
-                var reader = new StreamReader(stream);
+                using (resp)
+                using (var reader = new StreamReader(stream))
                 while (!reader.EndOfStream)
                 {
                     var line = reader.ReadLine();
@@ -289,7 +295,7 @@ namespace DLPlayer
                 {
                     // A missing version file (404) means no update. Any other failure, including
                     // an error with no response, ends as Unknown so the check can be run again.
-                    var resp = e.Response as HttpWebResponse;
+                    using (var resp = e.Response as HttpWebResponse)
                     if (resp.StatusCode == HttpStatusCode.NotFound)
                     {
                         status = UpdateCheck.Status.NoUpdate;

@@ -9,6 +9,7 @@ namespace Garteria
 	using System.Windows.Controls;
 	using System.Windows.Browser;
 	using System.ComponentModel;
+	using System.Globalization;
 	using System.IO.IsolatedStorage;
 	
 	using Microsoft.SilverlightMediaFramework.Plugins;
@@ -41,6 +42,7 @@ namespace Garteria
 			}
 
 			this.Loaded += new RoutedEventHandler(OnLoaded);
+			this.Unloaded += new RoutedEventHandler(OnUnloaded);
 			this.SizeChanged += new SizeChangedEventHandler(OnSizeChanged);
 			this.LayoutUpdated += new EventHandler(OnLayoutUpdated);
 		}
@@ -62,6 +64,14 @@ namespace Garteria
 			timer.Interval = new TimeSpan(0, 0, 0, 0, 100);
 			timer.Tick += new EventHandler(timer_Tick);
 			timer.Start();
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			// The poll stops while the control is out of the tree; OnLoaded attaches the handler
+			// and starts it again.
+			timer.Stop();
+			timer.Tick -= new EventHandler(timer_Tick);
 		}
 
 		private void OnSizeChanged(object sender, SizeChangedEventArgs e)
@@ -108,6 +118,10 @@ namespace Garteria
 				if (OnLoad != null)
 				{
 					_iframe.AttachEvent("load", OnLoad);
+				}
+				if (_navigationUrl != null)
+				{
+					_iframe.SetAttribute("src", _navigationUrl);
 				}
 
 				_div.AppendChild(_iframe);
@@ -192,10 +206,10 @@ namespace Garteria
 				rect = new Rect(point, size);
 			}
 
-			_div.SetStyleAttribute("left", rect.X.ToString() + "px");
-			_div.SetStyleAttribute("top", rect.Y.ToString() + "px");
-			_div.SetStyleAttribute("width", rect.Width.ToString() + "px");
-			_div.SetStyleAttribute("height", rect.Height.ToString() + "px");
+			_div.SetStyleAttribute("left", rect.X.ToString(CultureInfo.InvariantCulture) + "px");
+			_div.SetStyleAttribute("top", rect.Y.ToString(CultureInfo.InvariantCulture) + "px");
+			_div.SetStyleAttribute("width", rect.Width.ToString(CultureInfo.InvariantCulture) + "px");
+			_div.SetStyleAttribute("height", rect.Height.ToString(CultureInfo.InvariantCulture) + "px");
 		}
 
 		private void repositioning()
@@ -227,8 +241,8 @@ namespace Garteria
 
 		/// <summary>
 		/// Builds "funcName(args)" and evaluates it on the iframe's window. funcName is inserted
-		/// verbatim. String arguments are quoted and escaped; other values use ToString. Any
-		/// failure returns null.
+		/// verbatim. String arguments are quoted and escaped; bools and null become script literals;
+		/// other values use their invariant-culture text. Any failure returns null.
 		/// </summary>
 		public object InvokeScript(string funcName, object[] parametervalues)
 		{
@@ -250,9 +264,17 @@ namespace Garteria
 						{
 							str_params += "'" + getJSEscapeString(_val.ToString()) + "'";
 						}
+						else if (_val is bool)
+						{
+							str_params += (bool)_val ? "true" : "false";
+						}
+						else if (_val == null)
+						{
+							str_params += "null";
+						}
 						else
 						{
-							str_params += _val.ToString();
+							str_params += Convert.ToString(_val, CultureInfo.InvariantCulture);
 						}
 					}
 				}
@@ -280,8 +302,7 @@ namespace Garteria
 			set
 			{
 				_navigationUrl = value;
-				// Applies only to an existing iframe. createElements does not read the stored
-				// value.
+				// Applies to an existing iframe; createElements gives the stored value to a new one.
 				if (_iframe != null)
 				{
 					_iframe.SetAttribute("src", _navigationUrl);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Browser;
@@ -46,6 +47,7 @@ namespace DLPlayer.Tests
             string la_url;
             Assert.False(Check(TestHost.Write("other.wmv", TestHost.AsfHeader(TestHost.PlayReady("https://elsewhere.example/rightsmanager.asmx"))), out la_url));
             Assert.Equal("https://elsewhere.example/rightsmanager.asmx", la_url);
+            Assert.False(Check(TestHost.Write("mirror.wmv", TestHost.AsfHeader(TestHost.PlayReady("http://mirror.example/lic.mediahost.example/wsprapi/rightsmanager/un/zenvito/x"))), out la_url));
             var header = TestHost.AsfHeader(TestHost.ExtendedContentEncryption(TestHost.DistributorUrl));
             Assert.False(Check(TestHost.Write("cut.wmv", header.Take(header.Length - 20).ToArray()), out la_url));
             Assert.False(Check(TestHost.Text("notes.txt"), out la_url));
@@ -112,26 +114,40 @@ namespace DLPlayer.Tests
         public void Html_host_overlays_a_frame_in_the_browser_only()
         {
             TestHost.Start(out_of_browser: false);
-            var host = new WSHtmlHost { Width = 320, Height = 240, Margin = new Thickness(20, 30, 0, 0) };
+            var comma_culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma_culture.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma_culture;
+            var host = new WSHtmlHost { Width = 320, Height = 240, Margin = new Thickness(20.5, 30, 0, 0), NavigationUrl = "http://localhost/info.html" };
             var area = new Grid { Margin = new Thickness(10, 5, 0, 0) };
             area.Children.Add(host);
-            TestHost.Find<Grid>("LayoutRoot").Children.Add(area);
+            var layout_root = TestHost.Find<Grid>("LayoutRoot");
+            layout_root.Children.Add(area);
             Assert.NotEqual("", HtmlPage.Plugin.Id);
 
             host.HostVisible = true;
             var div = HtmlPage.Document.Body.Children.Last();
             Assert.Equal("div", div.TagName);
-            Assert.Equal(new[] { "30px", "35px", "320px", "240px" }, new[] { "left", "top", "width", "height" }.Select(div.GetStyleAttribute));
+            Assert.Equal(new[] { "30.5px", "35px", "320px", "240px" }, new[] { "left", "top", "width", "height" }.Select(div.GetStyleAttribute));
             var frame = div.Children.Single();
             Assert.Equal("iframe", frame.TagName);
-            host.NavigationUrl = "http://localhost/info.html";
             Assert.Equal("http://localhost/info.html", frame.GetAttribute("src"));
             host.setHtmlString("<p>it's\n</p>");
             Assert.Contains(@"doc.write('\x3cp\x3eit\x27s\n\x3c/p\x3e')", HtmlPage.Window.Evaluated.Last());
-            Assert.Null(host.InvokeScript("show", new object[] { "a\"b", 3 }));
-            Assert.Contains(".contentWindow.show('a\\x22b',3);", HtmlPage.Window.Evaluated.Last());
+            Assert.Null(host.InvokeScript("show", new object[] { "a\"b", 3, 1.5, true, null }));
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Assert.Contains(".contentWindow.show('a\\x22b',3,1.5,true,null);", HtmlPage.Window.Evaluated.Last());
             host.HostVisible = false;
             Assert.DoesNotContain(div, HtmlPage.Document.Body.Children);
+            host.HostVisible = true;
+            Assert.Equal("http://localhost/info.html", HtmlPage.Document.Body.Children.Last().Children.Single().GetAttribute("src"));
+
+            Func<int> polls = () => HtmlPage.Window.Evaluated.Count(script => script.Contains("getElementAbsolutePos(\""));
+            layout_root.Children.Remove(area);
+            HtmlPage.Window.Evaluated.Clear();
+            Assert.False(TestHost.Run(() => polls() > 0, 0.3));
+            layout_root.Children.Add(area);
+            Assert.True(TestHost.Run(() => polls() > 0));
+            Assert.Equal(1, polls());
 
             TestHost.Start(out_of_browser: true);
             TestHost.Find<Grid>("LayoutRoot").Children.Add(new WSHtmlHost());
