@@ -13,20 +13,20 @@ namespace DLPlayer
         private void InitInstallPage()
         {
             Loaded += InstallPage_Loaded;
-            button1.Click += button1_Click;
+            btnInstall.Click += btnInstall_Click;
         }
 
         private void InstallPage_Loaded(object sender, RoutedEventArgs e)
         {
             // The button is offered only while the app is not installed.
-            button1.IsEnabled = (Application.Current.InstallState == InstallState.NotInstalled);
+            btnInstall.IsEnabled = (Application.Current.InstallState == InstallState.NotInstalled);
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void btnInstall_Click(object sender, RoutedEventArgs e)
         {
             // The button is disabled before installing, so repeated clicks cannot start a second
             // install. Install errors are ignored.
-            button1.IsEnabled = false;
+            btnInstall.IsEnabled = false;
             if (Application.Current.InstallState == InstallState.NotInstalled)
             {
                 try

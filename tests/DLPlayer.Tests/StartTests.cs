@@ -47,7 +47,7 @@ namespace DLPlayer.Tests
         public void Install_button_installs_once_and_ignores_an_install_error()
         {
             var app = TestHost.Start(out_of_browser: false);
-            var button = TestHost.Find<Button>("button1");
+            var button = TestHost.Find<Button>("btnInstall");
             Assert.True(button.IsEnabled);
             button.RaiseClick();
             Assert.False(button.IsEnabled);
@@ -55,8 +55,8 @@ namespace DLPlayer.Tests
 
             app = TestHost.Start(out_of_browser: false);
             app.InstallError = new InvalidOperationException("refused");
-            TestHost.Click("button1");
-            Assert.False(TestHost.Find<Button>("button1").IsEnabled);
+            TestHost.Click("btnInstall");
+            Assert.False(TestHost.Find<Button>("btnInstall").IsEnabled);
             Assert.Equal(InstallState.NotInstalled, app.InstallState);
         }
     }
