@@ -18,7 +18,7 @@ namespace DLPlayer
 
         public static bool ui_culture_is_ja;
         public static UpdateCheck update_check;
-        public static bool is_from_launchaer;
+        public static bool is_from_launcher;
         public static string filepath_from_launcher;
         public static event EventHandler save_data_handler;
 
@@ -28,7 +28,7 @@ namespace DLPlayer
         {
             this.app = app;
             ui_culture_is_ja = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ja";
-            is_from_launchaer = false;
+            is_from_launcher = false;
             filepath_from_launcher = null;
             save_data_handler = null;
             update_check = new UpdateCheck();
@@ -41,12 +41,12 @@ namespace DLPlayer
         {
             if (e.InitParams != null && e.InitParams.ContainsKey(init_param_file))
             {
-                is_from_launchaer = true;
+                is_from_launcher = true;
                 filepath_from_launcher = e.InitParams[init_param_file];
             }
 
             app.RootVisual = new UserControlContainer();
-            if (app.IsRunningOutOfBrowser || is_from_launchaer)
+            if (app.IsRunningOutOfBrowser || is_from_launcher)
             {
                 UserControlContainer.SwitchControl(new FileListPage());
             }

@@ -372,13 +372,13 @@ namespace DLPlayer
                 return false;
             la_info.la_url = la_url;
 
-            string conent_distributor;
+            string content_distributor;
             // ContentDistributor and CID are tried first in the root's namespace and then with no
             // namespace; when neither is found, the earlier value is kept.
-            if (GetLaInfoFromXml(doc_xml, doc_xml.Root.Name.Namespace + "ContentDistributor", out conent_distributor))
-                la_info.content_distributor = conent_distributor;
-            else if (GetLaInfoFromXml(doc_xml, "ContentDistributor", out conent_distributor))
-                la_info.content_distributor = conent_distributor;
+            if (GetLaInfoFromXml(doc_xml, doc_xml.Root.Name.Namespace + "ContentDistributor", out content_distributor))
+                la_info.content_distributor = content_distributor;
+            else if (GetLaInfoFromXml(doc_xml, "ContentDistributor", out content_distributor))
+                la_info.content_distributor = content_distributor;
 
             string cid;
             if (GetLaInfoFromXml(doc_xml, doc_xml.Root.Name.Namespace + "CID", out cid))

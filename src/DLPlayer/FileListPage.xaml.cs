@@ -83,7 +83,7 @@ namespace DLPlayer
         {
             // The launcher path is cleared before use, so a later Loaded event does not open the
             // same file again.
-            if (AppDL.is_from_launchaer && (!string.IsNullOrEmpty(AppDL.filepath_from_launcher)))
+            if (AppDL.is_from_launcher && (!string.IsNullOrEmpty(AppDL.filepath_from_launcher)))
             {
                 string filepath = AppDL.filepath_from_launcher;
                 AppDL.filepath_from_launcher = null;
@@ -674,7 +674,7 @@ namespace DLPlayer
         private void btnSettings_Click(object sender, RoutedEventArgs e)
         {
             // Launcher starts use a different settings window from normal starts.
-            if (AppDL.is_from_launchaer)
+            if (AppDL.is_from_launcher)
             {
                 var settings = new CWPlayerSettings();
                 settings.Closed += Settings_Closed;
