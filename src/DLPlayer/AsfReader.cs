@@ -339,10 +339,7 @@ namespace DLPlayer
         /// </summary>
         static bool GetLaInfoFromXml(XDocument doc, XName name, out string info)
         {
-            // This throwaway element is built only to obtain a normalized XName.
-            XElement el = new XElement(name, "");
-
-            var q = from x in doc.Descendants(el.Name) select x.Value;
+            var q = from x in doc.Descendants(name) select x.Value;
             foreach (string str in q)
             {
                 if (!string.IsNullOrEmpty(str))

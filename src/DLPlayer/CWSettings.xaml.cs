@@ -104,7 +104,7 @@ namespace DLPlayer
             UpdateControls();
             TBVersion.Text += GetAppVerString() + GetExtraAppInfo();
 
-            // 업데이터
+            // Update check
             AppDL.update_check.StatusChanged += new RoutedEventHandler(UpdateCheck_StatusChanged);
             AppDL.update_check.StartCheck();
         }

@@ -178,9 +178,8 @@ namespace DLPlayer
                     ver_minimum = null;
 
                     var url = Application.Current.Host.Source.GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.SafeUnescaped);
-                    var u_c = url + ver_postfix;
                     status = UpdateCheck.Status.Checking;
-                    GetConnection(u_c);
+                    GetConnection(url + ver_postfix);
                 }
             }
         }

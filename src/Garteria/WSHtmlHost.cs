@@ -198,7 +198,7 @@ namespace Garteria
 			// Validate the size and visibility
 			if (size.Width > 0 && size.Height > 0 && this.Visibility == Visibility.Visible)
 			{
-				System.Windows.Point point = new System.Windows.Point(0, 0);
+				Point point = new Point(0, 0);
 				point = base.TransformToVisual(Application.Current.RootVisual).Transform(point);
 				point.X += pt_parent.X;
 				point.Y += pt_parent.Y;
